@@ -141,6 +141,9 @@ namespace Tests
             JobsManager jobs = new JobsManager();
             Assert.Equal(45, jobs.GetJobIdFromName("045x"));
             Assert.Equal(-1, jobs.GetJobIdFromName("part.job"));
+            // A QCR's "fn 12" gives a name made only of digits, and a missing fn gives "".
+            Assert.Equal(12, jobs.GetJobIdFromName("12"));
+            Assert.Equal(-1, jobs.GetJobIdFromName(""));
         }
 
         [Fact]

@@ -310,6 +310,9 @@ namespace Elrevan
         MapIniFile.Write("RemotePort", ManagerCommClass.PortNumWs.ToString(), "COMM" + WorkstationName);
         MapIniFile.Write("RemoteType", "VB", "COMM" + WorkstationName);
         lblAddress.Content = ManagerCommClass.IpAddressWs.ToString() + ":" + ManagerCommClass.PortNumWs;
+        // The listener thread has left ServerMode.Start before the first GUI tick, so the
+        // announcement goes out here, once the map ini holds this workstation's address.
+        SendMessageToManager(RespondMessage.DeviceReady);
       }
 
       //event at close (x)
@@ -330,10 +333,9 @@ namespace Elrevan
       ////QCR timer
       QCROneSecTimer = new DispatcherTimer();
       QCROneSecTimer.Tick += QCRTimer_Tick;
-      // The interval is 100 ms, not one second, so QCRDelayCounter counts tenths: with
-      // QCRDelayInSec at 5 the request fires on the seventh tick, about 0.7 s after the timer
-      // starts.
-      QCROneSecTimer.Interval = new TimeSpan(0, 0, 0, 0, 100);
+      // One tick a second, so QCRDelayCounter counts seconds: with QCRDelayInSec at 5 the request
+      // fires on the seventh tick, about 7 s after the timer starts.
+      QCROneSecTimer.Interval = new TimeSpan(0, 0, 1);
 
       //Camerad watch dog
       if (!SimulationOnlyMode)
@@ -615,8 +617,8 @@ namespace Elrevan
       //change in mode of the manager comm class
       if (ManagerCommClass.ModeChangeFlag)
       {
-        // Cleared before the switch for the same reason. Start announces DEVICEISREADY and
-        // WaitForReOpen rearms the listener; the other states need nothing.
+        // Cleared before the switch for the same reason. WaitForReOpen rearms the listener; the
+        // other states need nothing.
         ManagerCommClass.ModeChangeFlag = false;
         switch (ManagerCommClass.mode)
         {

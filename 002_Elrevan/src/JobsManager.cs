@@ -91,7 +91,7 @@ namespace Elrevan
             int num = -1;
             bool bl = false;
             int cnt = 0;
-            while (!bl)
+            while (!bl && cnt < JobName.Length)
             {
                 if (Char.IsDigit(JobName[cnt]))
                 {
