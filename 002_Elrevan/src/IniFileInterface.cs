@@ -33,9 +33,7 @@ namespace Elrevan
         /// </summary>
         public string Read(string Key, string Section = null)
         {
-            if (!FileExist())
-                return "";
-            List<string> lines = new List<string>(File.ReadAllLines(Path));
+            List<string> lines = ReadLines();
             int index = FindKey(lines, Key, FindSection(lines, Section ?? DefaultSection));
             if (index < 0)
                 return "";
@@ -48,7 +46,7 @@ namespace Elrevan
         /// </summary>
         public void Write(string Key, string Value, string Section = null)
         {
-            List<string> lines = FileExist() ? new List<string>(File.ReadAllLines(Path)) : new List<string>();
+            List<string> lines = ReadLines();
             int section = FindSection(lines, Section ?? DefaultSection);
             if (section < 0)
             {
@@ -76,14 +74,20 @@ namespace Elrevan
 
         public void DeleteKey(string Key, string Section = null)
         {
-            if (!FileExist())
-                return;
-            List<string> lines = new List<string>(File.ReadAllLines(Path));
+            List<string> lines = ReadLines();
             int index = FindKey(lines, Key, FindSection(lines, Section ?? DefaultSection));
             if (index < 0)
                 return;
             lines.RemoveAt(index);
             File.WriteAllLines(Path, lines);
+        }
+
+        /// <summary>
+        /// A missing file reads as no lines, so no section or key is found in it.
+        /// </summary>
+        private List<string> ReadLines()
+        {
+            return FileExist() ? new List<string>(File.ReadAllLines(Path)) : new List<string>();
         }
 
         private static bool IsSectionHeader(string line)
