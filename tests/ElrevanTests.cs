@@ -51,6 +51,42 @@ namespace Tests
         }
 
         [Fact]
+        public void ManagerCommListensAgainAfterAManagerLeavesWithoutAMessage()
+        {
+            ManagerComm comm = new ManagerComm("127.0.0.1", 0, 43, "127.0.0.1");
+            try
+            {
+                // A manager that closes at once, then one that resets the connection mid-line.
+                foreach (bool reset in new[] { false, true })
+                {
+                    WaitFor(() => comm.mode == ServerMode.Waiting);
+                    using (TcpClient manager = new TcpClient("127.0.0.1", 743))
+                    {
+                        manager.GetStream().Write(Encoding.ASCII.GetBytes("VB //cs 3"), 0, reset ? 9 : 0);
+                        if (reset)
+                            manager.LingerState = new LingerOption(true, 0);
+                        manager.Client.Close();
+                    }
+                    WaitFor(() => comm.mode == ServerMode.WaitForReOpen);
+                    // As the driver's GUI timer does.
+                    comm.WaitForNewMessage();
+                }
+                WaitFor(() => comm.mode == ServerMode.Waiting);
+                using (TcpClient manager = new TcpClient("127.0.0.1", 743))
+                {
+                    byte[] line = Encoding.ASCII.GetBytes("VB //sname MANAGER//mess QCR//fn 12//\n");
+                    manager.GetStream().Write(line, 0, line.Length);
+                    WaitFor(() => comm.InputFlag);
+                }
+                Assert.Equal("QCR//fn 12//", comm.MessageData.Message);
+            }
+            finally
+            {
+                comm.CloseListener();
+            }
+        }
+
+        [Fact]
         public void ManagerCommSendsToTheManager()
         {
             TcpListener manager = new TcpListener(IPAddress.Loopback, 0);
@@ -61,17 +97,13 @@ namespace Tests
             {
                 WaitFor(() => comm.mode == ServerMode.Waiting);
                 Assert.True(comm.SendMessage("VB //mess DEVICEISREADY//"));
-                // The first connection carries nothing; the text comes on the second.
-                manager.AcceptTcpClient();
-                using (TcpClient second = manager.AcceptTcpClient())
+                // One connection carries the text and is closed after it.
+                using (TcpClient client = manager.AcceptTcpClient())
                 {
-                    byte[] data = new byte[25];
-                    int read = 0;
-                    second.GetStream().ReadTimeout = 5000;
-                    while (read < data.Length)
-                        read += second.GetStream().Read(data, read, data.Length - read);
-                    Assert.Equal("VB //mess DEVICEISREADY//", Encoding.ASCII.GetString(data));
+                    client.GetStream().ReadTimeout = 5000;
+                    Assert.Equal("VB //mess DEVICEISREADY//", new StreamReader(client.GetStream(), Encoding.ASCII).ReadToEnd());
                 }
+                Assert.False(manager.Pending());
                 manager.Stop();
                 Assert.False(comm.SendMessage("VB //mess DEVICEISOFF//"));
             }
@@ -99,7 +131,7 @@ namespace Tests
                 CameraConnection connection = new CameraConnection("127.0.0.1", port);
                 Assert.True(connection.CheckConnection());
                 connection.CameraMode = CameraMode.Online;
-                Assert.Equal("1", connection.ConnectTocameraPort().TrimEnd('\0'));
+                Assert.Equal("1", connection.ConnectTocameraPort());
             }
             finally
             {
@@ -118,8 +150,15 @@ namespace Tests
         }
 
         [Fact]
-        public void CameraConnectionGivesPortErrWhenNoResultComes()
+        public void CameraConnectionGivesPortErrWhenTheResultPortFails()
         {
+            // Port 1 answers the ping's address but refuses the connection.
+            CameraConnection refused = new CameraConnection("127.0.0.1", 1);
+            refused.CheckConnection();
+            refused.CameraMode = CameraMode.Online;
+            Assert.Equal("PortErr", refused.ConnectTocameraPort());
+
+
             TcpListener camera = new TcpListener(IPAddress.Loopback, 0);
             camera.Start();
             try

@@ -65,11 +65,12 @@ namespace Elrevan
                 return "Set camera mode to online";
             }
             string Res = "";
+            TcpClient client = null;
            try
             {
                    Int32 port = CameraPort;
 
-                   TcpClient client = new TcpClient(IPadd, port);
+                   client = new TcpClient(IPadd, port);
 
                    NetworkStream stream = client.GetStream();
                    // A reply that takes longer than 5 s raises IOException, which is returned as
@@ -77,15 +78,20 @@ namespace Elrevan
                    stream.ReadTimeout = 5000;
 
                    Byte[] data = new Byte[256];
-                   stream.Read(data, 0, data.Length);
+                   int count = stream.Read(data, 0, data.Length);
 
                    // Translate data
-                   Res = System.Text.Encoding.ASCII.GetString(data, 0, data.Length);
+                   Res = System.Text.Encoding.ASCII.GetString(data, 0, count);
 
                    stream.Close();
                    client.Close();
             }
             catch (System.IO.IOException)
+            {
+                client.Close();
+                return "PortErr";
+            }
+            catch (SocketException) // the connection was refused or failed
             {
                 return "PortErr";
             }

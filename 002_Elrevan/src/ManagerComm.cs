@@ -104,12 +104,13 @@ namespace Elrevan
         }
 
         /// <summary>
-        /// Mode moves Waiting -&gt; WaitForReOpen after one message, or to Error on a
-        /// SocketException. ModeChangeFlag and InputFlag are raised for polling code and are never
-        /// cleared here.
+        /// Mode moves Waiting -&gt; WaitForReOpen after one message or when the manager closes or
+        /// resets the connection, or to Error on a SocketException. ModeChangeFlag and InputFlag
+        /// are raised for polling code and are never cleared here.
         /// </summary>
         public void startListner(object obj)
         {
+            TcpClient client = null;
             try
             {
                 var localAddr = IpAddressWs;
@@ -120,7 +121,7 @@ namespace Elrevan
                 System.Threading.Thread.Sleep(250);
 
                 //---incoming client connected---
-                TcpClient client = _server.AcceptTcpClient();
+                client = _server.AcceptTcpClient();
 
 
                 //---get the incoming data through a network stream---
@@ -131,8 +132,10 @@ namespace Elrevan
                 while (FinishedFlag)
                 {
                     data = nwStream.ReadLine();
-                    // Empty lines are skipped as keep-alives. The first non-empty line ends the
-                    // session.
+                    // Empty lines are skipped as keep-alives. The first non-empty line, or the
+                    // manager closing the connection, ends the session.
+                    if (data == null)
+                        break;
                     if (data != null && data !="") // if not a ping
                     {
                         MessageData = ParseMassage(data);
@@ -159,6 +162,12 @@ namespace Elrevan
             {
                 ChangeMode(ServerMode.Error);
             }
+            catch (IOException) // the manager reset the connection
+            {
+                client.Close();
+                _server.Stop();
+                ChangeMode(ServerMode.WaitForReOpen);
+            }
         }
 
         /// <summary>
@@ -169,16 +178,13 @@ namespace Elrevan
         {
             try
             {
-                Socket s = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-
-                s.Connect(IpAddressMan.ToString(), PortNumMan);
-
                 TcpClient tc = new TcpClient(IpAddressMan.ToString(), PortNumMan);
                 NetworkStream nws = tc.GetStream();
 
                 var textToSend1   = Encoding.ASCII.GetBytes(textToSend);
 
                 nws.Write(textToSend1, 0, textToSend1.Length);
+                tc.Close();
                 return true;
             }
             catch (SocketException)
