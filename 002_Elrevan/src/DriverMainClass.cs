@@ -406,7 +406,10 @@ namespace Elrevan
       {
         //open config user interface (gui) window, modal
         Create_Cam_Ini myGUI = new Create_Cam_Ini(CamIniFile);
+        // The watchdog pauses while the dialog is open, so its ticks open no second dialog.
+        CameraConnectionWatchDog.Stop();
         bool? Did_the_User_close = myGUI.ShowDialog();
+        CameraConnectionWatchDog.Start();
 
         //if the user canceled the window - stop
         if (Did_the_User_close == false)
@@ -492,7 +495,7 @@ namespace Elrevan
         UpdateJobsList();
         imgIndicatorCamera.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri(@"Images/cam_green.png", UriKind.RelativeOrAbsolute));
         imgIndicatorCamera.ToolTip = Elrevan.Properties.Resources.ToolTipCamLight_Green;
-        CamereCommStatus = CameraConnectionMode.TelNetFailed;
+        CamereCommStatus = CameraConnectionMode.TelNetConnected;
         btn_TestCamera.IsEnabled = true;
       }
     }
@@ -765,6 +768,13 @@ namespace Elrevan
           switch (Mode)
           {
             case MainMode.Online:
+              // No camera object yet (setup cancelled, or before the first watchdog tick).
+              if (CamConnectionClass == null)
+              {
+                tb_man.Text += "   " + Elrevan.Properties.Resources.ErrorCameraConnect + '\r';
+                SendMessageToManager(RespondMessage.QCR_Error);
+                break;
+              }
               //get job number
               string NewJobNumber = GetJobFromMessage(InputMessageData.Message);
               string JobRespond = "";
@@ -1295,6 +1305,7 @@ namespace Elrevan
       p.StartInfo = Command;
       // The process is started and not waited on, so its outcome never reaches this driver.
       p.Start();
+      p.Dispose();
     }
   }
 }

@@ -62,7 +62,7 @@ namespace Elrevan
                         // Only names ending in "job" or "JOB" whose leading number is 1–999 are
                         // kept. For example "12_part.job" gives 12 and is kept, while "part.job"
                         // gives -1 and is dropped.
-                        if ((FileName.Substring(FileName.Length - 3) == "job") || (FileName.Substring(FileName.Length - 3) == "JOB"))
+                        if (FileName.Length >= 3 && ((FileName.Substring(FileName.Length - 3) == "job") || (FileName.Substring(FileName.Length - 3) == "JOB")))
                         {
                              int JobInx = GetJobIdFromName(FileName);
                             if (JobInx >= 1 && JobInx <= 999)
