@@ -131,7 +131,7 @@ namespace SQLDataCollector
             cmd1.Connection = cnn;
             cmd1.CommandText = OutputText;
             for (int i = 0; i < Values.Count; i++) { cmd1.Parameters.AddWithValue("@value" + i, Values[i] ?? ""); }
-            try { cmd1.ExecuteNonQuery(); } catch (MySqlException) { return -2; }
+            try { cmd1.ExecuteNonQuery(); } catch (MySqlException) { cmd1.Dispose(); cnn.Close(); return -2; }
             try { cmd1.Dispose(); } catch (MySqlException) { return -3; }
             if (cnn.State != System.Data.ConnectionState.Closed) { try { cnn.Close(); } catch (MySqlException) { return -4; } }
             return 1;
