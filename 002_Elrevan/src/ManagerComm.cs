@@ -136,7 +136,7 @@ namespace Elrevan
                     // manager closing the connection, ends the session.
                     if (data == null)
                         break;
-                    if (data != null && data !="") // if not a ping
+                    if (data !="") // if not a ping
                     {
                         MessageData = ParseMassage(data);
                         InputFlag = true;
