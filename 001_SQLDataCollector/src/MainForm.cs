@@ -41,11 +41,11 @@ namespace SQLDataCollector
                 // The call then gets AppName "App", Function "Fn " and the rest "".
                 parts = joinedArguments.Split('&');
 
-                if (parts.Count() > 5) { int i = SendFullData(parts[1], parts[2], parts[3], parts[4], parts[5]);}
-                 else if (parts.Count() > 4) { int i = SendFullData(parts[1], parts[2], parts[3], parts[4], "");} 
-                 else if (parts.Count() > 3) { int i = SendFullData(parts[1], parts[2], parts[3], "", "");} 
-                 else if (parts.Count() > 2) { int i = SendFullData(parts[1], parts[2], "", "", "");}
-                 else if (parts.Count() > 1) { int i = SendFullData(parts[1], "", "", "", "");} 
+                if (parts.Count() > 5) { SendFullData(parts[1], parts[2], parts[3], parts[4], parts[5]);}
+                 else if (parts.Count() > 4) { SendFullData(parts[1], parts[2], parts[3], parts[4], "");} 
+                 else if (parts.Count() > 3) { SendFullData(parts[1], parts[2], parts[3], "", "");} 
+                 else if (parts.Count() > 2) { SendFullData(parts[1], parts[2], "", "", "");}
+                 else if (parts.Count() > 1) { SendFullData(parts[1], "", "", "", "");} 
             }
             // The row is sent synchronously inside the constructor, so the form closes straight
             // after. The return code of SendFullData is discarded.
@@ -77,8 +77,7 @@ namespace SQLDataCollector
             Values = new List<string>();
 
             // get date and time
-            DateTime now = new DateTime();
-            now = DateTime.Now;
+            DateTime now = DateTime.Now;
             // Fields are not zero-padded, so 9:05:07 becomes "9:5:7.000000".
             string dateanswer = now.Year + "-" + now.Month + "-" + now.Day;
             string timeanswer = now.Hour + ":" + now.Minute + ":" + now.Second + ".000000";
@@ -120,10 +119,8 @@ namespace SQLDataCollector
             for (int i = 0; i < Values.Count - 1; i++) { OutputText = OutputText + "@value" + i + ","; }
             OutputText = OutputText + "@value" + (Values.Count - 1) + ")";
 
-            string connetionString = null;
-            MySqlConnection cnn;
-            connetionString = "Server=" + ServerIP + ";Uid=" + UserId + ";pwd=" + Password + ";Database=" + DatabaseName + ";SslMode=Preferred";
-            cnn = new MySqlConnection(connetionString);
+            string connectionString = "Server=" + ServerIP + ";Uid=" + UserId + ";pwd=" + Password + ";Database=" + DatabaseName + ";SslMode=Preferred";
+            MySqlConnection cnn = new MySqlConnection(connectionString);
             // Return codes are 1 for success, -1 for connect, -2 for insert, -3 for dispose and -4
             // for close failure.
             if (cnn.State != System.Data.ConnectionState.Open) { try { cnn.Open(); } catch (Exception) { return -1; } }

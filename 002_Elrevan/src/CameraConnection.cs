@@ -68,9 +68,7 @@ namespace Elrevan
             TcpClient client = null;
            try
             {
-                   Int32 port = CameraPort;
-
-                   client = new TcpClient(IPadd, port);
+                   client = new TcpClient(IPadd, CameraPort);
 
                    NetworkStream stream = client.GetStream();
                    // A reply that takes longer than 5 s raises IOException, which is returned as

@@ -52,8 +52,7 @@ namespace Elrevan
                     while ((line = reaadr.ReadLine()) != null)
                     {
 
-                        string w = line;
-                        curLineDetails = w.Split(' ');
+                        curLineDetails = line.Split(' ');
 
                         // The file name is taken as the last space-separated token of each
                         // directory-details line.
@@ -96,7 +95,7 @@ namespace Elrevan
                 if (Char.IsDigit(JobName[cnt]))
                 {
                     if (cnt ==0) num = 0;
-                    num = num * 10 + (JobName[cnt] - 48);
+                    num = num * 10 + (JobName[cnt] - '0');
                 }
                 else
                 {

@@ -38,8 +38,7 @@ namespace Elrevan
         public ManagerComm(string NewIpMan, int NewPortMan, int WorkstationIndex, string WsIpFromIni = "")
         {
             ChangeMode(ServerMode.Off);    
-            string strHostName = string.Empty;
-            strHostName = System.Net.Dns.GetHostName();
+            string strHostName = Dns.GetHostName();
             Console.WriteLine("Local Machine's Host Name: " + strHostName);
 
             IPHostEntry ipHostEntry = Dns.GetHostEntry(strHostName);
@@ -87,7 +86,7 @@ namespace Elrevan
             // Start mode and its 250 ms pause happen only on the first call.
             if (!FirstTimeListen)
             {
-                FirstTimeListen = true; ;
+                FirstTimeListen = true;
                 ChangeMode(ServerMode.Start);
                 System.Threading.Thread.Sleep(250);
             }
@@ -113,8 +112,7 @@ namespace Elrevan
             TcpClient client = null;
             try
             {
-                var localAddr = IpAddressWs;
-                _server = new TcpListener(localAddr, PortNumWs);
+                _server = new TcpListener(IpAddressWs, PortNumWs);
                 _server.Start();
 
                 ChangeMode(ServerMode.Waiting);
