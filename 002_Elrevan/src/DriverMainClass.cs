@@ -267,12 +267,12 @@ namespace Elrevan
         // Only the part from "SETUP" onward is kept and hung under the parent of the current
         // folder. Example: current folder C:\Cell\Bin and CimMapPath X:\Old\SETUP\Map.ini give
         // C:\Cell\SETUP\Map.ini. Without "SETUP" the path stays null.
-        int Interm = path.IndexOf("SETUP");
-        if (Interm >= 0)
+        int SetupIndex = path.IndexOf("SETUP");
+        if (SetupIndex >= 0)
         {
-          int Interm2 = Directory.GetCurrentDirectory().LastIndexOf("\\", StringComparison.Ordinal);
-          MapIniFilePath = Directory.GetCurrentDirectory().Substring(0, Interm2 + 1);
-          MapIniFilePath += path.Substring(Interm);
+          int LastSlashIndex = Directory.GetCurrentDirectory().LastIndexOf("\\", StringComparison.Ordinal);
+          MapIniFilePath = Directory.GetCurrentDirectory().Substring(0, LastSlashIndex + 1);
+          MapIniFilePath += path.Substring(SetupIndex);
         }
       }
 
@@ -1251,8 +1251,8 @@ namespace Elrevan
       string UserManualPdf = "ElreVan_4.0_UserManual.pdf";
       // The manual is looked for next to the entry executable.
       string path = System.Reflection.Assembly.GetEntryAssembly().Location;
-      int Interm = path.LastIndexOf("\\", StringComparison.Ordinal);
-      path = path.Substring(0, Interm + 1);
+      int LastSlashIndex = path.LastIndexOf("\\", StringComparison.Ordinal);
+      path = path.Substring(0, LastSlashIndex + 1);
       string full_path = path + UserManualPdf;
       if (File.Exists(full_path))
         System.Diagnostics.Process.Start(full_path);

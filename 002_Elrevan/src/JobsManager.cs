@@ -37,10 +37,10 @@ namespace Elrevan
                 requestDir.Method = WebRequestMethods.Ftp.ListDirectoryDetails;
                 requestDir.Credentials = new NetworkCredential(ConnectionClass.ftpUsername, ConnectionClass.ftpPassword);
 
-                using (var strrd = (FtpWebResponse)requestDir.GetResponse())
+                using (var response = (FtpWebResponse)requestDir.GetResponse())
                 {
-                    Stream respnSt = strrd.GetResponseStream();
-                    StreamReader reaadr = new StreamReader(respnSt);
+                    Stream responseStream = response.GetResponseStream();
+                    StreamReader reader = new StreamReader(responseStream);
 
                     string line;
                     string[] curLineDetails;
@@ -49,7 +49,7 @@ namespace Elrevan
                     // The list is rebuilt only once a listing arrives. If the request itself
                     // fails, the catch returns the previous result.
                     CamerasJobsList = new List<string>();
-                    while ((line = reaadr.ReadLine()) != null)
+                    while ((line = reader.ReadLine()) != null)
                     {
 
                         curLineDetails = line.Split(' ');
@@ -88,9 +88,9 @@ namespace Elrevan
         public int GetJobIdFromName(string JobName)
         {
             int num = -1;
-            bool bl = false;
+            bool endOfNumber = false;
             int cnt = 0;
-            while (!bl && cnt < JobName.Length)
+            while (!endOfNumber && cnt < JobName.Length)
             {
                 if (Char.IsDigit(JobName[cnt]))
                 {
@@ -99,7 +99,7 @@ namespace Elrevan
                 }
                 else
                 {
-                    bl = true;
+                    endOfNumber = true;
                 }
                 cnt++;
             }

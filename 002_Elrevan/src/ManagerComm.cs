@@ -123,20 +123,20 @@ namespace Elrevan
 
 
                 //---get the incoming data through a network stream---
-                StreamReader nwStream = new StreamReader(client.GetStream(), Encoding.ASCII);
+                StreamReader reader = new StreamReader(client.GetStream(), Encoding.ASCII);
 
                 bool FinishedFlag = true;
                 string data = null;
                 while (FinishedFlag)
                 {
-                    data = nwStream.ReadLine();
+                    data = reader.ReadLine();
                     // Empty lines are skipped as keep-alives. The first non-empty line, or the
                     // manager closing the connection, ends the session.
                     if (data == null)
                         break;
                     if (data !="") // if not a ping
                     {
-                        MessageData = ParseMassage(data);
+                        MessageData = ParseMessage(data);
                         InputFlag = true;
                         FinishedFlag = false;
                         ManagerConnectionFlag = true;   // at least once a manager connected
@@ -150,7 +150,7 @@ namespace Elrevan
                         }
                     }
                 }
-                nwStream.Close();
+                reader.Close();
                 client.Close();
                 _server.Stop();
                 ChangeMode(ServerMode.WaitForReOpen);
@@ -179,9 +179,9 @@ namespace Elrevan
                 TcpClient tc = new TcpClient(IpAddressMan.ToString(), PortNumMan);
                 NetworkStream nws = tc.GetStream();
 
-                var textToSend1   = Encoding.ASCII.GetBytes(textToSend);
+                var bytesToSend = Encoding.ASCII.GetBytes(textToSend);
 
-                nws.Write(textToSend1, 0, textToSend1.Length);
+                nws.Write(bytesToSend, 0, bytesToSend.Length);
                 tc.Close();
                 return true;
             }
@@ -195,7 +195,7 @@ namespace Elrevan
         /// Fields are separated by '/' and hold "key value" with exactly one space. A key matches
         /// anywhere inside a field, and a later matching field overwrites an earlier one.
         /// </summary>
-        private RecivedMessage ParseMassage(string InputString)
+        private RecivedMessage ParseMessage(string InputString)
         {
             RecivedMessage returnData = new RecivedMessage();
             returnData.FullString = InputString;

@@ -35,14 +35,14 @@ namespace Elrevan
 
         private void btn_SaveDataToIniFile_Click(object sender, RoutedEventArgs e)
         {
-            int intNumber;
+            int portNumber;
 
             // An empty, non-numeric or out-of-int-range port fails here and shows the same message
             // as an invalid address.
-            if (int.TryParse(tb_Port.Text, out intNumber))
+            if (int.TryParse(tb_Port.Text, out portNumber))
             {
                 // Ports from 0 through 65534 are accepted.
-                if (CheckIfStringIsIP(tb_IP.Text) && intNumber >= 0 && intNumber < 65535)
+                if (CheckIfStringIsIP(tb_IP.Text) && portNumber >= 0 && portNumber < 65535)
                 {
                     // Both keys are removed before both are written, so each key holds only the
                     // value saved from this dialog.
@@ -90,16 +90,16 @@ namespace Elrevan
 
         private bool CheckIfStringIsIP(string Text)
         {
-            string[] _tmpIpStringArray;
-            int _tmpInt1 = 0;
-            _tmpIpStringArray = Text.Split('.');
-            if (_tmpIpStringArray.Count() == 4)
+            string[] ipParts;
+            int partValue = 0;
+            ipParts = Text.Split('.');
+            if (ipParts.Count() == 4)
             {
-                foreach (string _s in _tmpIpStringArray)
+                foreach (string part in ipParts)
                 {
-                    if (int.TryParse(_s, out _tmpInt1))
+                    if (int.TryParse(part, out partValue))
                     {
-                        if (_tmpInt1 >= 0 && _tmpInt1 <= 255)
+                        if (partValue >= 0 && partValue <= 255)
                         {
                             continue;
                         }
